@@ -459,7 +459,7 @@ namespace DallaVel.Model
                     // logged.
                     if (CurrentTestType == TestType.NONE)
                     {
-                        if (deviceState == DeviceState.IDLE)
+                        if (deviceState == DeviceState.Idle)
                         {
                             ReceivedDataParser rdp = new ReceivedDataParser(msg);
 

@@ -13,7 +13,14 @@ namespace DallaVel.Model.TonoTest
         //  Fields
         //**********************************************************************
 
-        protected override Regex PlainTextMessage { get; } = new Regex(@"^P\,\s*((?<tag>(Seated IOP|Supine IOP|Posture Response|Outflow Coeff|P - 0 C|P i|P f|Vt i|Vt f|Vc i|Vc f|delta Vt|delta Vc|P f - P i))\s*(?<operator>(=|<|>))\s*(?<value>[0-9?]+\.?[0-9?]*)\s*(?<unit>\S+)\s*)*",
+        /// <summary>
+        /// The device has written the tags in two spellings, e.g. "P i" and "Initial IOP"; both
+        /// are listed, and the unit is optional. The tag group repeats with '*', so any line
+        /// starting "P," matches, even one with no known tag. In that case the tag is empty and the
+        /// line is not verified. '?' is allowed in the value, e.g. "??.?", which TryParse rejects
+        /// but the raw string keeps.
+        /// </summary>
+        protected override Regex PlainTextMessage { get; } = new Regex(@"^P\,\s*((?<tag>(Seated IOP|Supine IOP|Posture Response|Posture response|Outflow Coeff|Outflow coeff.|P - 0 C|P0 / C|P i|Initial IOP|P f|Final IOP|Vt i|Initial Vt|Vt f|Final Vt|Vc i|Initial Vc|Vc f|Final Vc|delta Vt|Delta Vt|delta Vc|Delta Vc|P f - P i|Delta P))\s*(?<operator>(=|<|>))\s*(?<value>[0-9?]+\.?[0-9?]*)\s*(?<unit>\S+)?\s*)*",
                                                                         RegexOptions.None);  //*NOTE* FORM: #/# can cause parsing to fail in the plain text string
 
         //**********************************************************************
@@ -45,10 +52,11 @@ namespace DallaVel.Model.TonoTest
         //           P, delta Vt = 1.0 μL
         //           P, delta Vc = 0.2 μL
         //           P, P f - P i = -8.8 mmHg
+        //input: ex. P, Initial IOP = 10.3 mmHg, P, Delta P = -8.8 mmHg, P, P0 / C = 13.0 mmHg (the other spelling)
         protected override void ParsePlainText(string msg)
         {
-            // Drops the "P," prefix for the stored report line. Two characters or fewer leave
-            // PlainTextLine empty.
+            // Drops the "P," prefix for the stored report line; only two characters are removed, so
+            // a space after the comma stays. Two characters or fewer leave PlainTextLine empty.
             if (msg.Length > 2)
                 this.PlainTextLine = msg.Substring(2);
 
@@ -56,9 +64,10 @@ namespace DallaVel.Model.TonoTest
 
             if (!m.Success)
             {
-                // "P f" is listed before "P f - P i". On "P f - P i = …" the short tag fails at
-                // the operator and the match backtracks to the long one. If several pairs share a
-                // line, only the last pair matched is stored.
+                // Matched against the full message, not PlainTextLine, because the pattern is
+                // anchored on the leading "P,". "P f" is listed before "P f - P i". On
+                // "P f - P i = …" the short tag fails at the operator and the match backtracks to
+                // the long one. If several pairs share a line, only the last pair matched is stored.
                 m = PlainTextMessage.Match(msg);
 
                 if (m.Success)
@@ -68,8 +77,8 @@ namespace DallaVel.Model.TonoTest
                     string value = m.Groups["value"].ToString();
 
                     double d;
-                    // '?' placeholders fail to parse, leaving the value invalid with the raw text
-                    // kept in Original.
+                    // '?' placeholders fail to parse, leaving the value invalid (d is 0) with the raw
+                    // text kept in Original.
                     bool isDouble = double.TryParse(m.Groups["value"].ToString(), out d);
 
                     string tag = m.Groups["tag"].ToString();
@@ -82,46 +91,48 @@ namespace DallaVel.Model.TonoTest
 
                     bool checksOut = true;
 
+                    // Tags must match the regex alternatives exactly. A tag added to the pattern
+                    // without a branch here leaves DataVerified false.
                     if (tag.CompareTo("Seated IOP") == 0)
                         this.TonoReportData.SeatedIOP = parsedData;
 
                     else if (tag.CompareTo("Supine IOP") == 0)
                         this.TonoReportData.SupineIOP = parsedData;
 
-                    else if (tag.CompareTo("Posture Response") == 0)
+                    else if (tag.CompareTo("Posture Response") == 0 || tag.CompareTo("Posture response") == 0)
                         this.TonoReportData.PostureResponse = parsedData;
 
-                    else if (tag.CompareTo("Outflow Coeff") == 0)
+                    else if (tag.CompareTo("Outflow Coeff") == 0 || tag.CompareTo("Outflow coeff.") == 0)
                         this.TonoReportData.OutflowCoeff = parsedData;
 
-                    else if (tag.CompareTo("P - 0 C") == 0)
+                    else if (tag.CompareTo("P - 0 C") == 0 || tag.CompareTo("P0 / C") == 0)
                         this.TonoReportData.P0C = parsedData;
 
-                    else if (tag.CompareTo("P i") == 0)
+                    else if (tag.CompareTo("P i") == 0 || tag.CompareTo("Initial IOP") == 0)
                         this.TonoReportData.InitialIOP = parsedData;
 
-                    else if (tag.CompareTo("P f") == 0)
+                    else if (tag.CompareTo("P f") == 0 || tag.CompareTo("Final IOP") == 0)
                         this.TonoReportData.FinalIOP = parsedData;
 
-                    else if (tag.CompareTo("Vt i") == 0)
+                    else if (tag.CompareTo("Vt i") == 0 || tag.CompareTo("Initial Vt") == 0)
                         this.TonoReportData.InitialVt = parsedData;
 
-                    else if (tag.CompareTo("Vt f") == 0)
+                    else if (tag.CompareTo("Vt f") == 0 || tag.CompareTo("Final Vt") == 0)
                         this.TonoReportData.FinalVt = parsedData;
 
-                    else if (tag.CompareTo("Vc i") == 0)
+                    else if (tag.CompareTo("Vc i") == 0 || tag.CompareTo("Initial Vc") == 0)
                         this.TonoReportData.InitialVc = parsedData;
 
-                    else if (tag.CompareTo("Vc f") == 0)
+                    else if (tag.CompareTo("Vc f") == 0 || tag.CompareTo("Final Vc") == 0)
                         this.TonoReportData.FinalVc = parsedData;
 
-                    else if (tag.CompareTo("delta Vt") == 0)
+                    else if (tag.CompareTo("delta Vt") == 0 || tag.CompareTo("Delta Vt") == 0)
                         this.TonoReportData.DeltaVt = parsedData;
 
-                    else if (tag.CompareTo("delta Vc") == 0)
+                    else if (tag.CompareTo("delta Vc") == 0 || tag.CompareTo("Delta Vc") == 0)
                         this.TonoReportData.DeltaVc = parsedData;
 
-                    else if (tag.CompareTo("P f - P i") == 0)
+                    else if (tag.CompareTo("P f - P i") == 0 || tag.CompareTo("Delta P") == 0)
                         this.TonoReportData.DeltaP = parsedData;
 
                     else
@@ -135,8 +146,8 @@ namespace DallaVel.Model.TonoTest
                 }
                 else
                 {
-                    // Lines that are neither blank nor "P," lines are logged; DataVerified stays
-                    // false.
+                    // Reached only when the line does not start with "P,". Blank lines are skipped
+                    // without logging, and DataVerified stays false.
                     DataLogger.WriteLine("TonoTypeParser::ParsePlainText(), unmatched line: " + msg, true);
                 }
             }
