@@ -440,15 +440,15 @@ namespace DallaVel.Model
                 ReceivedDataParserBase rdpb;
 
                 // This mapping follows the data class chosen in InstantiateNewTestData.
-                // TonoTestData.SetReport casts to TonoTypeParser, so the 2-minute and 4-minute
-                // tests must get that parser. A plain TONO test has no parser here.
+                // TonoTestData.SetReport casts to TonoTypeParser, so TONO and the 2-minute and
+                // 4-minute tests must get that parser.
                 if (CurrentTestType == TestType.MANUAL || CurrentTestType == TestType.TONO_SEATED || CurrentTestType == TestType.TONO_SUPINE)
                     rdpb = new ManualTypeParser(msg);
 
                 else if (CurrentTestType == TestType.AUTO)
                     rdpb = new AutoTypeParser(msg);
 
-                else if (CurrentTestType == TestType.TONO_2MIN || CurrentTestType == TestType.TONO_4MIN)
+                else if (CurrentTestType == TestType.TONO || CurrentTestType == TestType.TONO_2MIN || CurrentTestType == TestType.TONO_4MIN)
                     rdpb = new TonoTypeParser(msg);
 
                 else

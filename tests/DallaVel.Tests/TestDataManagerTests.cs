@@ -75,6 +75,7 @@ namespace DallaVel.Tests
 
         [Theory]
         [InlineData("T2M", "P, P i = 10.3 mmHg--", "P, P f = 15.6 mmHg", "P, Vt i = 711 ul", "P, delta Vc = 0.2 ul", "P, P - 0 C = 13.0 mmHg", "P,Outflow Coeff =  7.0 ul/min/mmHg")]
+        [InlineData("TON", "P,Initial IOP = 10.3 mmHg", "P,Final IOP = 15.6 mmHg", "P,Initial Vt = 711 ul", "P,Delta Vc = 0.2 ul", "P,P - 0 C = 13.0 mmHg", "P,Outflow Coeff = 7.0 ul/min/mmHg")]
         [InlineData("T4M", "P, Initial IOP = 10.3 mmHg", "P, Final IOP = 15.6 mmHg", "P, Initial Vt = 711 ul", "P, Delta Vc = 0.2 ul", "P, P0 / C = 13.0", "P,Outflow coeff. =  7.0 ul/min/mmHg")]
         public void TonographyReportsFillTonoDataInEitherSpelling(string code, params string[] lines)
         {
