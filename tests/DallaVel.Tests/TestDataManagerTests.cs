@@ -74,9 +74,9 @@ namespace DallaVel.Tests
         }
 
         [Theory]
-        [InlineData("T2M", "P, P i = 10.3 mmHg--", "P, P f = 15.6 mmHg", "P, Vt i = 711 ul", "P, delta Vc = 0.2 ul", "P, P - 0 C = 13.0 mmHg", "P,Outflow Coeff =  7.0 ul/min/mmHg")]
-        [InlineData("TON", "P,Initial IOP = 10.3 mmHg", "P,Final IOP = 15.6 mmHg", "P,Initial Vt = 711 ul", "P,Delta Vc = 0.2 ul", "P,P - 0 C = 13.0 mmHg", "P,Outflow Coeff = 7.0 ul/min/mmHg")]
-        [InlineData("T4M", "P, Initial IOP = 10.3 mmHg", "P, Final IOP = 15.6 mmHg", "P, Initial Vt = 711 ul", "P, Delta Vc = 0.2 ul", "P, P0 / C = 13.0", "P,Outflow coeff. =  7.0 ul/min/mmHg")]
+        [InlineData("T2M", "P, P i = 10.3 mmHg--", "P, P f = 15.6 mmHg", "P, Vt i = 711 ul", "P, delta Vc = 0.2 ul", "P, P - 0 C = 13.0 mmHg", "P,Outflow Coeff =  7.0 ul/min/mmHg", "P, P f - P i = -8.8 mmHg")]
+        [InlineData("TON", "P,Initial IOP = 10.3 mmHg", "P,Final IOP = 15.6 mmHg", "P,Initial Vt = 711 ul", "P,Delta Vc = 0.2 ul", "P,P - 0 C = 13.0 mmHg", "P,Outflow Coeff = 7.0 ul/min/mmHg", "P,Delta P = -8.8 mmHg")]
+        [InlineData("T4M", "P, Initial IOP = 10.3 mmHg", "P, Final IOP = 15.6 mmHg", "P, Initial Vt = 711 ul", "P, Delta Vc = 0.2 ul", "P, P0 / C = 13.0", "P,Outflow coeff. =  7.0 ul/min/mmHg", "P, Delta P = -8.8 mmHg")]
         public void TonographyReportsFillTonoDataInEitherSpelling(string code, params string[] lines)
         {
             var ttd = (TonoTestData)RunTestAndReport(code, "OD", lines);
@@ -89,6 +89,7 @@ namespace DallaVel.Tests
             Assert.Equal(0.2, ttd.TonoReportData.DeltaVc.Data);
             Assert.Equal(13.0, ttd.TonoReportData.P0C.Data);
             Assert.Equal("μL/min/mmHg", ttd.TonoReportData.OutflowCoeff.Unit);
+            Assert.Equal(-8.8, ttd.TonoReportData.DeltaP.Data);
             Assert.Null(ttd.TonoReportData.FinalVc);
         }
 

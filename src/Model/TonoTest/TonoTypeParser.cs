@@ -18,9 +18,10 @@ namespace DallaVel.Model.TonoTest
         /// are listed, and the unit is optional. The tag group repeats with '*', so any line
         /// starting "P," matches, even one with no known tag. In that case the tag is empty and the
         /// line is not verified. '?' is allowed in the value, e.g. "??.?", which TryParse rejects
-        /// but the raw string keeps.
+        /// but the raw string keeps. A leading '-' is allowed, since the differences such as
+        /// "P f - P i" can be negative.
         /// </summary>
-        protected override Regex PlainTextMessage { get; } = new Regex(@"^P\,\s*((?<tag>(Seated IOP|Supine IOP|Posture Response|Posture response|Outflow Coeff|Outflow coeff.|P - 0 C|P0 / C|P i|Initial IOP|P f|Final IOP|Vt i|Initial Vt|Vt f|Final Vt|Vc i|Initial Vc|Vc f|Final Vc|delta Vt|Delta Vt|delta Vc|Delta Vc|P f - P i|Delta P))\s*(?<operator>(=|<|>))\s*(?<value>[0-9?]+\.?[0-9?]*)\s*(?<unit>\S+)?\s*)*",
+        protected override Regex PlainTextMessage { get; } = new Regex(@"^P\,\s*((?<tag>(Seated IOP|Supine IOP|Posture Response|Posture response|Outflow Coeff|Outflow coeff.|P - 0 C|P0 / C|P i|Initial IOP|P f|Final IOP|Vt i|Initial Vt|Vt f|Final Vt|Vc i|Initial Vc|Vc f|Final Vc|delta Vt|Delta Vt|delta Vc|Delta Vc|P f - P i|Delta P))\s*(?<operator>(=|<|>))\s*(?<value>-?[0-9?]+\.?[0-9?]*)\s*(?<unit>\S+)?\s*)*",
                                                                         RegexOptions.None);  //*NOTE* FORM: #/# can cause parsing to fail in the plain text string
 
         //**********************************************************************
