@@ -1,0 +1,90 @@
+using System.Threading.Tasks;
+using DallaVel.HardwareDataExchange;
+using DallaVel.Settings;
+using DallaVel.ViewModel;
+using Xunit;
+
+namespace DallaVel.Tests
+{
+    public class PortViewModelTests
+    {
+        private readonly SettingsManager settings = new SettingsManager();
+
+        [Fact]
+        public async Task ChoosingThePortSavesItConnectsAndAsksTheVersion()
+        {
+            using (var device = new DeviceStandIn())
+            {
+                var port = new PortViewModel(settings);
+                port.SelectedCOMPort = device.Link;
+
+                Assert.True(await DeviceStandIn.WaitFor(() => port.CommState == CommStates.Ready_To_Receive));
+                Assert.Equal("1.6", port.DeviceSoftwareVersion);
+                Assert.Equal(device.Link, settings.DeviceSettings.ComPort);
+                Assert.NotEqual(0, port.COMPort);
+                Assert.Equal(@"getswver\r", device.Received());
+            }
+        }
+
+        [Fact]
+        public async Task AnOldVersionIsLeftEmpty()
+        {
+            using (var device = new DeviceStandIn("1.4"))
+            {
+                var port = new PortViewModel(settings);
+                port.SelectedCOMPort = device.Link;
+
+                Assert.True(await DeviceStandIn.WaitFor(() => port.CommState == CommStates.Ready_To_Receive));
+                Assert.Equal(string.Empty, port.DeviceSoftwareVersion);
+            }
+        }
+
+        [Fact]
+        public void APortThatCannotOpenShowsTheError()
+        {
+            var port = new PortViewModel(settings);
+            port.SelectedCOMPort = "/nonexistent7/ttyDevice";
+
+            Assert.Equal(CommStates.Not_Connected, port.CommState);
+            Assert.StartsWith("Error: ", port.ConnectionError);
+        }
+
+        [Fact]
+        public async Task AnUnpluggedDeviceIsASerialPortError()
+        {
+            using (var device = new DeviceStandIn())
+            {
+                var port = new PortViewModel(settings);
+                port.SelectedCOMPort = device.Link;
+                Assert.True(await DeviceStandIn.WaitFor(() => port.CommState == CommStates.Ready_To_Receive));
+
+                device.Unplug();
+
+                Assert.True(await DeviceStandIn.WaitFor(() => port.CommState == CommStates.Not_Connected));
+                Assert.Equal("Serial Port Error", port.ConnectionError);
+            }
+        }
+
+        [Fact]
+        public void TxDataHandlerRepliesReachTheDeviceAsWritten()
+        {
+            using (var device = new DeviceStandIn())
+            {
+                var connection = new SerialConnection.SerialConnection();
+                connection.Create(device.Link);
+                var tx = new TxDataHandler(connection);
+
+                tx.SendACK();
+                tx.SendNAK();
+                tx.SendConfigRequest();
+                tx.SendMessage("getswver");
+
+                Assert.Equal(@"\x06\n", device.Received());
+                Assert.Equal(@"\x15\n", device.Received());
+                Assert.Equal(@"{O,?}\r", device.Received());
+                Assert.Equal(@"getswver\r", device.Received());
+                connection.Destroy();
+            }
+        }
+    }
+}
