@@ -27,6 +27,24 @@ namespace DallaVel.Tests
         }
 
         [Fact]
+        public async Task AtStartTheSavedPortIsPickedAgainWhenPresent()
+        {
+            using (var device = new DeviceStandIn())
+            {
+                var port = new PortViewModel(settings);
+                settings.DeviceSettings.ComPort = device.Link;
+                port.Create();
+                Assert.Null(port.SelectedCOMPort);
+
+                port.COMPorts.Add(device.Link);
+                port.Create();
+
+                Assert.Equal(device.Link, port.SelectedCOMPort);
+                Assert.True(await DeviceStandIn.WaitFor(() => port.CommState == CommStates.Ready_To_Receive));
+            }
+        }
+
+        [Fact]
         public async Task AnOldVersionIsLeftEmpty()
         {
             using (var device = new DeviceStandIn("1.4"))
