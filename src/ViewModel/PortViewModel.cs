@@ -192,6 +192,12 @@ namespace DallaVel.ViewModel
             try
             {
                 SerialComm.Create(SelectedCOMPort);
+                // After a port error no Disconnect ran, so the lost connection's handler is still
+                // hooked; unhook it as Disconnect does, or every message would be handled twice.
+                if( RxData != null )
+                {
+                    RxData.MessageReceived -= Handler_MessageReceived;
+                }
                 RxData = new HardwareDataExchange.RxDataHandler(SerialComm);
                 RxData.MessageReceived += Handler_MessageReceived;
                 TxData = new HardwareDataExchange.TxDataHandler(SerialComm);

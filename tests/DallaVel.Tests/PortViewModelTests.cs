@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using DallaVel.HardwareDataExchange;
 using DallaVel.Settings;
@@ -80,6 +81,30 @@ namespace DallaVel.Tests
 
                 Assert.True(await DeviceStandIn.WaitFor(() => port.CommState == CommStates.Not_Connected));
                 Assert.Equal("Serial Port Error", port.ConnectionError);
+            }
+        }
+
+        [Fact]
+        public async Task AfterAnUnplugTheNextPortHandsEachLineOnOnce()
+        {
+            using (var first = new DeviceStandIn())
+            using (var second = new DeviceStandIn())
+            {
+                var port = new PortViewModel(settings);
+                port.SelectedCOMPort = first.Link;
+                Assert.True(await DeviceStandIn.WaitFor(() => port.CommState == CommStates.Ready_To_Receive));
+                first.Unplug();
+                Assert.True(await DeviceStandIn.WaitFor(() => port.CommState == CommStates.Not_Connected));
+
+                port.SelectedCOMPort = second.Link;
+                Assert.True(await DeviceStandIn.WaitFor(() => port.CommState == CommStates.Ready_To_Receive));
+                var messages = new ConcurrentQueue<string>();
+                port.MessageReceived += (sender, message) => messages.Enqueue(message);
+                second.Send("M,5000,14.0");
+
+                Assert.True(await DeviceStandIn.WaitFor(() => messages.Count > 0));
+                await Task.Delay(200);
+                Assert.Equal(new[] { "M,5000,14.0\r" }, messages);
             }
         }
 
