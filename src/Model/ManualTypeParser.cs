@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace DallaVel.Model
@@ -57,9 +58,9 @@ namespace DallaVel.Model
                     string value = m.Groups["value"].ToString();
 
                     double d;
-                    // A value containing '?' fails to parse. It is then kept invalid, with the raw
-                    // text in Original.
-                    bool isDouble = double.TryParse(m.Groups["value"].ToString(), out d);
+                    // The device writes a decimal point whatever the culture. A value containing '?'
+                    // fails to parse. It is then kept invalid, with the raw text in Original.
+                    bool isDouble = double.TryParse(m.Groups["value"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out d);
 
                     string tag = m.Groups["tag"].ToString();
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 
@@ -64,7 +65,7 @@ namespace DallaVel.Model
                 double iop;
                 // A matched but unparsable value such as "." leaves IOP at 0, and the line still
                 // counts as verified.
-                if (double.TryParse(m.Groups["iop"].ToString(), out iop))
+                if (double.TryParse(m.Groups["iop"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out iop))
                     this.IOP = iop;
 
                 this.DataVerified = true;

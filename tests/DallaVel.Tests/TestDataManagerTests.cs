@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using DallaVel.Model;
 using DallaVel.Model.AutoTest;
@@ -91,6 +92,24 @@ namespace DallaVel.Tests
             Assert.Equal("μL/min/mmHg", ttd.TonoReportData.OutflowCoeff.Unit);
             Assert.Equal(-8.8, ttd.TonoReportData.DeltaP.Data);
             Assert.Null(ttd.TonoReportData.FinalVc);
+        }
+
+        [Fact]
+        public void DottedValuesReadTheSameUnderACommaCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var mtd = (ManualTestData)RunTestAndReport("MAN", "OD", "P,Average Pressure = 17.20 mmHg");
+                Assert.Equal(17.2, mtd.ManualReportData.AveragePressure.Data);
+                Assert.Equal(2.5, new AutoTypeParser("P,OPA = 2.5 mmHg").AutoReportData.OPA.Data);
+                Assert.Equal(-8.8, new TonoTypeParser("P,Delta P = -8.8 mmHg").TonoReportData.DeltaP.Data);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

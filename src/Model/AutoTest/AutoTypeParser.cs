@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace DallaVel.Model.AutoTest
@@ -36,7 +37,7 @@ namespace DallaVel.Model.AutoTest
                     string valueAsString = myMatch.Groups["value"].ToString();
                     // On failure valueAsDouble is 0, so an unparseable pulse count becomes 0 with
                     // the flag false.
-                    bool messageDetectedAsDouble = double.TryParse(valueAsString, out double valueAsDouble);
+                    bool messageDetectedAsDouble = double.TryParse(valueAsString, NumberStyles.Float, CultureInfo.InvariantCulture, out double valueAsDouble);
                     string tag = myMatch.Groups["tag"].ToString();
                     string unit = myMatch.Groups["unit"].ToString();
                     var comparisonOperator = GetOperator(myMatch);
