@@ -3,6 +3,7 @@ using SerialConnection;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO.Ports;
 using System.Text;
 using System.Threading;
@@ -203,11 +204,15 @@ namespace DallaVel.ViewModel
                 TxData = new HardwareDataExchange.TxDataHandler(SerialComm);
 
                 // Connected is set before the version query. Ready_To_Receive follows even when no
-                // valid version came back; an empty DeviceSoftwareVersion marks that case.
+                // valid version came back; an empty DeviceSoftwareVersion marks that case. A
+                // disconnect or port error during the query leaves the state it set.
                 CommState = CommStates.Connected;
 
                 await SetSoftwareVersion();
-                CommState = CommStates.Ready_To_Receive;
+                if( CommState == CommStates.Connected )
+                {
+                    CommState = CommStates.Ready_To_Receive;
+                }
             }
             catch( Exception e )
             {
@@ -305,8 +310,8 @@ namespace DallaVel.ViewModel
                 // also what MessageReceived gets.
                 rxMessage = rxMessage.Replace( "\r", "" ).Replace( "\n", "" );
 
-                // Parses with the current culture's decimal separator.
-                if( double.TryParse( rxMessage, out double version ) )
+                // The device writes a decimal point whatever the culture.
+                if( double.TryParse( rxMessage, NumberStyles.Float, CultureInfo.InvariantCulture, out double version ) )
                 {
                     if( version >= DEVICE_VERSION_MIN )
                     {
@@ -375,6 +380,7 @@ namespace DallaVel.ViewModel
 
                 if( version == delayTask )
                 {
+                    softwareVersionRequested = false;
                     DeviceSoftwareVersion = string.Empty;
                     Model.DataLogger.WriteLine( "PortViewModel::SetSoftwareVersion(), no response from device after version query.", true );
                 }

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Concurrent;
+using System.Globalization;
+using System.Threading;
 using System.Threading.Tasks;
 using DallaVel.HardwareDataExchange;
 using DallaVel.Settings;
@@ -45,16 +48,63 @@ namespace DallaVel.Tests
             }
         }
 
-        [Fact]
-        public async Task AnOldVersionIsLeftEmpty()
+        [Theory]
+        [InlineData("en-US")]
+        [InlineData("de-DE")]
+        public async Task AnOldVersionIsLeftEmpty(string culture)
         {
-            using (var device = new DeviceStandIn("1.4"))
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(culture);
+            try
+            {
+                using (var device = new DeviceStandIn("1.4"))
+                {
+                    var port = new PortViewModel(settings);
+                    port.SelectedCOMPort = device.Link;
+
+                    Assert.True(await DeviceStandIn.WaitFor(() => port.CommState == CommStates.Ready_To_Receive));
+                    Assert.Equal(string.Empty, port.DeviceSoftwareVersion);
+                }
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+        }
+
+        /// <summary>
+        /// Holds what is posted to it until RunAll, as a window's dispatcher runs an await's rest
+        /// later on its own thread.
+        /// </summary>
+        private class PostedLater : SynchronizationContext
+        {
+            private readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                posted.Enqueue(() => callback(state));
+            }
+
+            public void RunAll()
+            {
+                while (posted.TryDequeue(out Action action))
+                    action();
+            }
+        }
+
+        [Fact]
+        public void ADisconnectDuringTheVersionQueryLeavesThePortNotConnected()
+        {
+            using (var device = new DeviceStandIn())
             {
                 var port = new PortViewModel(settings);
+                var dispatcher = new PostedLater();
+                SynchronizationContext.SetSynchronizationContext(dispatcher);
                 port.SelectedCOMPort = device.Link;
+                SynchronizationContext.SetSynchronizationContext(null);
+                port.Disconnect();
 
-                Assert.True(await DeviceStandIn.WaitFor(() => port.CommState == CommStates.Ready_To_Receive));
-                Assert.Equal(string.Empty, port.DeviceSoftwareVersion);
+                dispatcher.RunAll();
+                Assert.Equal(CommStates.Not_Connected, port.CommState);
             }
         }
 
