@@ -249,6 +249,9 @@ namespace DallaVel.ViewModel
                         ChartViewModel.ResetDataPlot();
                     }
 
+                    // The report's end returns the port to Ready_To_Receive, so the receive timeout
+                    // of the test before it must not do so mid-report.
+                    rxTimeoutTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     deviceState = DeviceState.Report_In_Progress;
                     PortViewModel.CommState = CommStates.Exam_In_Progress;
                     SetTestViewModel(TestType, Eye);

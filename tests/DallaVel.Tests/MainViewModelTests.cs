@@ -56,13 +56,13 @@ namespace DallaVel.Tests
                 Assert.False(main.ShowGraphAnnotation);
                 Assert.False(main.OS_DataExists);
 
+                // 10 s after the last point the port is ready again.
+                await Until(() => main.PortViewModel.CommState == CommStates.Ready_To_Receive, 15000);
+
                 device.Send("R,5000,12/15/26,MAN,OD", "P,Average Pressure = 16.00 mmHg");
                 await Until(() => main.VMI is ManualViewModel vm && vm.AveragePressure.Valid);
                 Assert.Equal(16.0, ((ManualViewModel)main.VMI).AveragePressure.Data);
                 Assert.Equal(2, main.ChartViewModel.ChartData.Count);
-
-                // 10 s after the last point the port is ready again.
-                await Until(() => main.PortViewModel.CommState == CommStates.Ready_To_Receive, 15000);
             }
         }
 
@@ -79,6 +79,10 @@ namespace DallaVel.Tests
                 Assert.True(main.OS_DataExists);
                 Assert.False(main.OD_DataExists);
                 Assert.Equal(1, main.ChartViewModel.ChartData.Count);
+
+                // A report that follows within 10 s of the last point is not cut short by the timeout.
+                await Task.Delay(10500);
+                Assert.Equal(CommStates.Exam_In_Progress, main.PortViewModel.CommState);
             }
         }
 
