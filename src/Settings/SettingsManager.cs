@@ -155,9 +155,12 @@ namespace DallaVel.Settings
                     using( StreamReader sr = File.OpenText( filePath ) )
                     {
                         var us = JsonConvert.DeserializeObject<UserSettings>( sr.ReadToEnd() );
-                        // A stored "null" text keeps the default path.
+                        // A stored "null" text keeps the default path. Every user may write this
+                        // file and CleanupLogFolder deletes in the log folder, so a log folder
+                        // outside DEFAULT_SETTINGS_PATH keeps the default too.
                         if( us.DataFolder != "null" ) UserSettings.DataFolder = us.DataFolder;
-                        if( us.LogFolder != "null" ) UserSettings.LogFolder = us.LogFolder;
+                        if( ( us.LogFolder != "null" ) && ( string.IsNullOrEmpty( us.LogFolder ) ||
+                            Path.GetFullPath( us.LogFolder ).StartsWith( DEFAULT_SETTINGS_PATH + @"\", StringComparison.OrdinalIgnoreCase ) ) ) UserSettings.LogFolder = us.LogFolder;
                     }
                  }
             }
