@@ -13,8 +13,8 @@ namespace DallaVel.ViewModel
 {
     /// <summary>
     /// Owns the serial connection for the selected port and moves CommState from Connecting to
-    /// Connected to Ready_To_Receive. The first message after a version query is taken as the
-    /// version reply.
+    /// Connected to Ready_To_Receive. The first message within 3000 ms of a version query is taken
+    /// as the version reply.
     /// </summary>
     public class PortViewModel : ViewModelBase
     {
