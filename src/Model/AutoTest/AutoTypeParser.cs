@@ -29,52 +29,52 @@ namespace DallaVel.Model.AutoTest
             if (!blankMatch.Success)
             {
                 // Uses the full message, since the pattern expects the leading "P,".
-                Match myMatch = PlainTextMessage.Match(msg);
-                if (myMatch.Success)
+                Match match = PlainTextMessage.Match(msg);
+                if (match.Success)
                 {
                     ReceiveType = ReceiveType.RX_TYPE_TEXT;
 
-                    string valueAsString = myMatch.Groups["value"].ToString();
+                    string valueAsString = match.Groups["value"].ToString();
                     // On failure valueAsDouble is 0, so an unparseable pulse count becomes 0 with
                     // the flag false.
-                    bool messageDetectedAsDouble = double.TryParse(valueAsString, NumberStyles.Float, CultureInfo.InvariantCulture, out double valueAsDouble);
-                    string tag = myMatch.Groups["tag"].ToString();
-                    string unit = myMatch.Groups["unit"].ToString();
-                    var comparisonOperator = GetOperator(myMatch);
+                    bool isDouble = double.TryParse(valueAsString, NumberStyles.Float, CultureInfo.InvariantCulture, out double valueAsDouble);
+                    string tag = match.Groups["tag"].ToString();
+                    string unit = match.Groups["unit"].ToString();
+                    var comparisonOperator = GetOperator(match);
 
-                    bool myOk = true;
+                    bool checksOut = true;
                     if(tag.CompareTo("Average Pressure") == 0)
                     {
-                        AutoReportData.AveragePressure = new ParsedDataDouble(messageDetectedAsDouble, valueAsDouble, unit, valueAsString, comparisonOperator);
+                        AutoReportData.AveragePressure = new ParsedDataDouble(isDouble, valueAsDouble, unit, valueAsString, comparisonOperator);
                     }
                     else if(tag.CompareTo("Deviation Index") == 0)
                     {
-                        AutoReportData.DeviationIndex = new ParsedDataDouble(messageDetectedAsDouble, valueAsDouble, unit, valueAsString, comparisonOperator);
+                        AutoReportData.DeviationIndex = new ParsedDataDouble(isDouble, valueAsDouble, unit, valueAsString, comparisonOperator);
                     }
                     else if (tag.CompareTo("Pulses Detected") == 0)
                     {
                         // Convert.ToInt32 rounds halves to even: 12.5 gives 12 and 13.5 gives 14.
                         // Unlike the double values, no raw string is kept for this field.
-                        AutoReportData.PulsesDetected = new ParsedDataInt(messageDetectedAsDouble, System.Convert.ToInt32(valueAsDouble), unit, comparisonOperator);
+                        AutoReportData.PulsesDetected = new ParsedDataInt(isDouble, System.Convert.ToInt32(valueAsDouble), unit, comparisonOperator);
                     }
                     else if (tag.CompareTo("OPA") == 0)
                     {
-                        AutoReportData.OPA = new ParsedDataDouble(messageDetectedAsDouble, valueAsDouble, unit, valueAsString, comparisonOperator);
+                        AutoReportData.OPA = new ParsedDataDouble(isDouble, valueAsDouble, unit, valueAsString, comparisonOperator);
                     }
                     else if (tag.CompareTo("Pulse Rate") == 0)
                     {
-                        AutoReportData.PulseRate = new ParsedDataDouble(messageDetectedAsDouble, valueAsDouble, unit, valueAsString, comparisonOperator);
+                        AutoReportData.PulseRate = new ParsedDataDouble(isDouble, valueAsDouble, unit, valueAsString, comparisonOperator);
                     }
                     else if (tag.CompareTo("Test Duration") == 0)
                     {
-                        AutoReportData.TestDuration = new ParsedDataDouble(messageDetectedAsDouble, valueAsDouble, unit, valueAsString, comparisonOperator);
+                        AutoReportData.TestDuration = new ParsedDataDouble(isDouble, valueAsDouble, unit, valueAsString, comparisonOperator);
                     }
                     else
                     {
-                        myOk = false;
+                        checksOut = false;
                     }
 
-                    DataVerified = myOk;
+                    DataVerified = checksOut;
 
                 }
                 else
