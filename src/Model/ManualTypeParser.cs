@@ -60,7 +60,7 @@ namespace DallaVel.Model
                     double d;
                     // The device writes a decimal point whatever the culture. A value containing '?'
                     // fails to parse. It is then kept invalid, with the raw text in Original.
-                    bool isDouble = double.TryParse(m.Groups["value"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out d);
+                    bool isDouble = double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out d);
 
                     string tag = m.Groups["tag"].ToString();
 

@@ -81,7 +81,7 @@ namespace DallaVel.Model.TonoTest
                     double d;
                     // '?' placeholders fail to parse, leaving the value invalid (d is 0) with the raw
                     // text kept in Original.
-                    bool isDouble = double.TryParse(m.Groups["value"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out d);
+                    bool isDouble = double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out d);
 
                     string tag = m.Groups["tag"].ToString();
 
