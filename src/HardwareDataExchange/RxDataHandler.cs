@@ -61,10 +61,10 @@ namespace DallaVel.HardwareDataExchange
                         ++delimiterOffset;
                         // The emitted line includes the '\r'. For example, blocks "AB" and
                         // "C\rD\r" yield "ABC\r" and "D\r".
-                        byte[] temp = ConcatArray(leftover, buffer, startOffset, (delimiterOffset - startOffset));
+                        byte[] line = ConcatArray(leftover, buffer, startOffset, (delimiterOffset - startOffset));
                         leftover = null;
                         startOffset = delimiterOffset;
-                        LineReceived?.Invoke(this, temp);
+                        LineReceived?.Invoke(this, line);
                     }
                 }
             }

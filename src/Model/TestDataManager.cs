@@ -251,16 +251,16 @@ namespace DallaVel.Model
                 string t = s;
 
                 // Measure the size of the string
-                XFont fontTest = new XFont("Verdana", 12, XFontStyle.Regular);
-                XSize xs = gfx.MeasureString(t, fontTest);
+                XFont font = new XFont("Verdana", 12, XFontStyle.Regular);
+                XSize xs = gfx.MeasureString(t, font);
 
                 // Any report line containing this word is replaced by a fixed bold heading and
                 // placed 2 points lower.
                 if (t.Contains("Pneumatonometer"))
                 {
                     t = "  Garvanor Model 30 Pneumatonometer";
-                    fontTest = new XFont("Verdana", 12, XFontStyle.Bold);
-                    xs = gfx.MeasureString(t, fontTest);
+                    font = new XFont("Verdana", 12, XFontStyle.Bold);
+                    xs = gfx.MeasureString(t, font);
                     offset += 2;
                 }
                 else if (t.Contains("Patient Name:"))
@@ -274,13 +274,13 @@ namespace DallaVel.Model
                 {
                     // Shorten the text sample until it fits in page.
                     t = t.Remove(t.Length - 1, 1);
-                    xs = gfx.MeasureString(t, fontTest);
+                    xs = gfx.MeasureString(t, font);
                 }
 
                 // By now the text fits within page.Width - x, or has been cut to an empty string
                 // if even one character is too wide.
                 XRect xr = new XRect(x, offset, page.Width, xs.Height);
-                gfx.DrawString(t, fontTest, XBrushes.Black, xr, XStringFormats.TopLeft);
+                gfx.DrawString(t, font, XBrushes.Black, xr, XStringFormats.TopLeft);
 
                 offset += 16;
             }

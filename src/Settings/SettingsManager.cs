@@ -138,8 +138,8 @@ namespace DallaVel.Settings
                 {
                     using( StreamReader sr = File.OpenText( filePath ) )
                     {
-                        var ds1 = JsonConvert.DeserializeObject<DeviceSettings>( sr.ReadToEnd() );
-                        DeviceSettings.ComPort = ds1.ComPort;
+                        var deviceSettings = JsonConvert.DeserializeObject<DeviceSettings>( sr.ReadToEnd() );
+                        DeviceSettings.ComPort = deviceSettings.ComPort;
                     }
                  }
 
@@ -154,13 +154,13 @@ namespace DallaVel.Settings
                 {
                     using( StreamReader sr = File.OpenText( filePath ) )
                     {
-                        var us = JsonConvert.DeserializeObject<UserSettings>( sr.ReadToEnd() );
+                        var userSettings = JsonConvert.DeserializeObject<UserSettings>( sr.ReadToEnd() );
                         // A stored "null" text keeps the default path. Every user may write this
                         // file and CleanupLogFolder deletes in the log folder, so a log folder
                         // outside DEFAULT_SETTINGS_PATH keeps the default too.
-                        if( us.DataFolder != "null" ) UserSettings.DataFolder = us.DataFolder;
-                        if( ( us.LogFolder != "null" ) && ( string.IsNullOrEmpty( us.LogFolder ) ||
-                            Path.GetFullPath( us.LogFolder ).StartsWith( DEFAULT_SETTINGS_PATH + @"\", StringComparison.OrdinalIgnoreCase ) ) ) UserSettings.LogFolder = us.LogFolder;
+                        if( userSettings.DataFolder != "null" ) UserSettings.DataFolder = userSettings.DataFolder;
+                        if( ( userSettings.LogFolder != "null" ) && ( string.IsNullOrEmpty( userSettings.LogFolder ) ||
+                            Path.GetFullPath( userSettings.LogFolder ).StartsWith( DEFAULT_SETTINGS_PATH + @"\", StringComparison.OrdinalIgnoreCase ) ) ) UserSettings.LogFolder = userSettings.LogFolder;
                     }
                  }
             }

@@ -187,12 +187,12 @@ namespace DallaVel.ViewModel
             {
                 // The path is DataFolder, a backslash, the generated name and ".png". A subscriber
                 // to Export writes the image.
-                string ImageFileName = settingsManager.UserSettings.DataFolder + "\\" + dataManager.CreateFileName(testType, patientId, eye) + ".png";
+                string imageFileName = settingsManager.UserSettings.DataFolder + "\\" + dataManager.CreateFileName(testType, patientId, eye) + ".png";
 
                 // Raise the export event with the chart image file name
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    if (Export != null) Export(this, ImageFileName);
+                    if (Export != null) Export(this, imageFileName);
                 }));
             }
         }
