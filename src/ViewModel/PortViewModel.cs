@@ -25,7 +25,7 @@ namespace DallaVel.ViewModel
         /// </summary>
         private const double DEVICE_VERSION_MIN = 1.5;
 
-        protected TaskCompletionSource<string> getversion_CompletionSource = null;
+        protected TaskCompletionSource<string> getVersion_CompletionSource = null;
         private CancellationTokenSource getVersion_CancellationTokenSource;
 
         SerialConnection.SerialConnection SerialComm;
@@ -276,7 +276,7 @@ namespace DallaVel.ViewModel
             try
             {
                 // A new completion source per query; Handler_MessageReceived completes it.
-                getversion_CompletionSource = new TaskCompletionSource<string>();
+                getVersion_CompletionSource = new TaskCompletionSource<string>();
 
                 // The token only stops the send if it is cancelled before the task starts. This
                 // await has no timeout of its own; the 3000 ms limit is in SetSoftwareVersion.
@@ -285,7 +285,7 @@ namespace DallaVel.ViewModel
                     TxData.SendMessage( GET_SW_VERS_CMD );
                 }, cancellationToken );
 
-                return await getversion_CompletionSource.Task;
+                return await getVersion_CompletionSource.Task;
             }
             catch( Exception e )
             {
@@ -315,16 +315,16 @@ namespace DallaVel.ViewModel
                 {
                     if( version >= DEVICE_VERSION_MIN )
                     {
-                        getversion_CompletionSource.TrySetResult( rxMessage );
+                        getVersion_CompletionSource.TrySetResult( rxMessage );
                     }
                     else
                     {
-                        getversion_CompletionSource.TrySetResult( string.Empty );
+                        getVersion_CompletionSource.TrySetResult( string.Empty );
                     }
                 }
                 else
                 {
-                    getversion_CompletionSource.TrySetResult( string.Empty );
+                    getVersion_CompletionSource.TrySetResult( string.Empty );
                 }
             }
 
