@@ -72,7 +72,7 @@ namespace DallaVel.Settings
             }
             catch (Exception e )
             {
-                Model.DataLogger.Error( "SettingsManager::SaveLogDirectory(), Exception: " + e.Message );
+                Model.DataLogger.Error( "SettingsManager::SaveDataDirectory(), Exception: " + e.Message );
             }
         }
 
